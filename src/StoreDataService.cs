@@ -190,7 +190,7 @@ public sealed partial class StoreDataService
     public IReadOnlyList<UserAccount> LoadUserAccounts()
     {
         var userAccounts = new List<UserAccount>();
-        using var connection = new SqliteConnection(connectionString);
+        using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
 
         using var command = connection.CreateCommand();
@@ -219,7 +219,7 @@ public sealed partial class StoreDataService
     public IReadOnlyList<Promotion> LoadPromotions()
     {
         var promotions = new List<Promotion>();
-        using var connection = new SqliteConnection(connectionString);
+        using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
 
         using var command = connection.CreateCommand();
@@ -249,7 +249,7 @@ public sealed partial class StoreDataService
     public IReadOnlyList<LoyaltyCard> LoadLoyaltyCards()
     {
         var cards = new List<LoyaltyCard>();
-        using var connection = new SqliteConnection(connectionString);
+        using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
 
         using var command = connection.CreateCommand();

@@ -25,23 +25,6 @@ public class Customer
     public string Segment { get; init; } = default!;
 }
 
-public class Sale
-{
-    public string ReceiptNumber { get; init; } = default!;
-
-    public DateTime SoldAt { get; init; }
-
-    public string Cashier { get; init; } = default!;
-
-    public string PaymentMethod { get; init; } = default!;
-
-    public decimal Total { get; init; }
-
-    public bool IsCancelled { get; init; }
-
-    public decimal DiscountAmount { get; init; }
-}
-
 public class CartDiscount : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler? PropertyChanged;
