@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Text.Json.Serialization;
 
 namespace CommerceDeDetail.Models;
 
@@ -47,12 +48,14 @@ public sealed class CartItem : INotifyPropertyChanged
         set { quantity = value; OnPropertyChanged(); OnPropertyChanged(nameof(LineTotal)); }
     }
 
+    [JsonIgnore]
     public byte[]? PhotoData
     {
         get => photoData;
         set { photoData = value; OnPropertyChanged(); }
     }
 
+    [JsonIgnore]
     public decimal LineTotal => UnitPrice * Quantity;
 
     private void OnPropertyChanged([CallerMemberName] string? name = null)

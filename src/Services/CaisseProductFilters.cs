@@ -1,3 +1,5 @@
+using CommerceDeDetail.Models;
+
 namespace CommerceDeDetail;
 
 /// <summary>
@@ -24,5 +26,23 @@ public static class CaisseProductFilters
                 .Order(StringComparer.CurrentCultureIgnoreCase)
                 .Select(value => new CaisseFilterChoice(value, value)))
             .ToList();
+    }
+
+    public const string InStock = "En stock";
+    public const string OutOfStock = "Rupture";
+
+    /// <summary>
+    /// Whether an active product passes the till's filters; a null filter value lets everything
+    /// through, and the text is looked for in the name, SKU and barcode.
+    /// </summary>
+    public static bool Matches(Product product, string? text, string? gender, string? age, string? category, string? availability)
+    {
+        static bool Same(string value, string? filter) => filter is null || string.Equals(value.Trim(), filter, StringComparison.OrdinalIgnoreCase);
+        text = text?.Trim() ?? string.Empty;
+        return !product.IsArchived
+            && (text.Length == 0 || product.Name.Contains(text, StringComparison.CurrentCultureIgnoreCase)
+                || product.Sku.Contains(text, StringComparison.OrdinalIgnoreCase) || product.Barcode.Contains(text))
+            && Same(product.Gender, gender) && Same(product.Age, age) && Same(product.Category, category)
+            && availability switch { InStock => product.Stock > 0, OutOfStock => product.Stock <= 0, _ => true };
     }
 }
