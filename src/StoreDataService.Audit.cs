@@ -34,4 +34,14 @@ public sealed partial class StoreDataService
 
         return entries;
     }
+
+    /// <summary>
+    /// Empties the data: every table dropped, then the schema made again with its first account.
+    /// </summary>
+    public void ResetDatabase()
+    {
+        var tables = Query("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%';", r => r.GetString(0));
+        Execute(string.Concat(tables.Select(table => $"DROP TABLE \"{table}\";")));
+        EnsureSchema();
+    }
 }
