@@ -1,5 +1,4 @@
 using CommerceDeDetail.Models;
-using Microsoft.Data.Sqlite;
 
 namespace CommerceDeDetail;
 
@@ -12,28 +11,9 @@ public sealed partial class StoreDataService
             ("$occurredAt", DateTime.Now.ToString("s")), ("$username", username), ("$action", action), ("$details", details));
     }
 
-    public IReadOnlyList<AuditLogEntry> LoadAuditLogs()
-    {
-        var entries = new List<AuditLogEntry>();
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = "SELECT OccurredAt, Username, Action, Details FROM AuditLogs ORDER BY Id DESC LIMIT 200;";
-        using var reader = command.ExecuteReader();
-        while (reader.Read())
-        {
-            entries.Add(new AuditLogEntry
-            {
-                OccurredAt = DateTime.Parse(reader.GetString(0)),
-                Username = reader.GetString(1),
-                Action = reader.GetString(2),
-                Details = reader.GetString(3),
-            });
-        }
-
-        return entries;
-    }
+    public IReadOnlyList<AuditLogEntry> LoadAuditLogs() => Query(
+        "SELECT OccurredAt, Username, Action, Details FROM AuditLogs ORDER BY Id DESC LIMIT 200;",
+        r => new AuditLogEntry { OccurredAt = DateTime.Parse(r.GetString(0)), Username = r.GetString(1), Action = r.GetString(2), Details = r.GetString(3) });
 
     /// <summary>
     /// Empties the data: every table dropped, then the schema made again with its first account.

@@ -77,59 +77,25 @@ public sealed partial class StoreDataService
         command.ExecuteNonQuery();
     }
 
-    public void AddCustomer(Customer customer)
-    {
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
+    public void AddCustomer(Customer customer) => Execute(
+        "INSERT INTO Customers (FullName, Phone, LoyaltyPoints, LastVisit, Segment) VALUES ($fullName, $phone, $loyaltyPoints, $lastVisit, $segment);",
+        CustomerParameters(customer, string.Empty));
 
-        using var command = connection.CreateCommand();
-        command.CommandText = """
-        INSERT INTO Customers (FullName, Phone, LoyaltyPoints, LastVisit, Segment)
-        VALUES ($fullName, $phone, $loyaltyPoints, $lastVisit, $segment);
-        """;
-        AddCustomerParameters(command, customer);
-        command.ExecuteNonQuery();
-    }
-
-    public void UpdateCustomer(string originalPhone, Customer customer)
-    {
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = """
+    public void UpdateCustomer(string originalPhone, Customer customer) => Execute(
+        """
         UPDATE Customers
-        SET FullName = $fullName,
-            Phone = $phone,
-            LoyaltyPoints = $loyaltyPoints,
-            LastVisit = $lastVisit,
-            Segment = $segment
+        SET FullName = $fullName, Phone = $phone, LoyaltyPoints = $loyaltyPoints, LastVisit = $lastVisit, Segment = $segment
         WHERE Phone = $originalPhone;
-        """;
-        AddCustomerParameters(command, customer);
-        command.Parameters.AddWithValue("$originalPhone", originalPhone);
-        command.ExecuteNonQuery();
-    }
+        """,
+        CustomerParameters(customer, originalPhone));
 
-    public void DeleteCustomer(string phone)
-    {
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
+    public void DeleteCustomer(string phone) => Execute("DELETE FROM Customers WHERE Phone = $phone;", ("$phone", phone));
 
-        using var command = connection.CreateCommand();
-        command.CommandText = "DELETE FROM Customers WHERE Phone = $phone;";
-        command.Parameters.AddWithValue("$phone", phone);
-        command.ExecuteNonQuery();
-    }
-
-    private static void AddCustomerParameters(SqliteCommand command, Customer customer)
-    {
-        command.Parameters.AddWithValue("$fullName", customer.FullName);
-        command.Parameters.AddWithValue("$phone", customer.Phone);
-        command.Parameters.AddWithValue("$loyaltyPoints", customer.LoyaltyPoints);
-        command.Parameters.AddWithValue("$lastVisit", customer.LastVisit.ToString("yyyy-MM-dd"));
-        command.Parameters.AddWithValue("$segment", customer.Segment ?? "Standard");
-    }
+    private static (string, object)[] CustomerParameters(Customer customer, string originalPhone) =>
+    [
+        ("$fullName", customer.FullName), ("$phone", customer.Phone), ("$loyaltyPoints", customer.LoyaltyPoints),
+        ("$lastVisit", customer.LastVisit.ToString("yyyy-MM-dd")), ("$segment", customer.Segment ?? "Standard"), ("$originalPhone", originalPhone)
+    ];
 
     public CompanyProfile LoadCompanyProfile() => LoadSetting<CompanyProfile>("company-profile") ?? new CompanyProfile();
 
@@ -142,29 +108,10 @@ public sealed partial class StoreDataService
 
     public void SaveBillingDetails(string key, BillingDetails details) => SaveSetting("billing:" + key, details);
 
-    private T? LoadSetting<T>(string key)
-    {
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
+    private T? LoadSetting<T>(string key) =>
+        Query("SELECT Value FROM Settings WHERE Key = $key;", r => JsonSerializer.Deserialize<T>(r.GetString(0)), ("$key", key)).FirstOrDefault();
 
-        using var command = connection.CreateCommand();
-        command.CommandText = "SELECT Value FROM Settings WHERE Key = $key;";
-        command.Parameters.AddWithValue("$key", key);
-        return command.ExecuteScalar() is string json ? JsonSerializer.Deserialize<T>(json) : default;
-    }
-
-    private void SaveSetting<T>(string key, T value)
-    {
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = """
-        INSERT INTO Settings (Key, Value) VALUES ($key, $value)
-        ON CONFLICT(Key) DO UPDATE SET Value = excluded.Value;
-        """;
-        command.Parameters.AddWithValue("$key", key);
-        command.Parameters.AddWithValue("$value", JsonSerializer.Serialize(value));
-        command.ExecuteNonQuery();
-    }
+    private void SaveSetting<T>(string key, T value) => Execute(
+        "INSERT INTO Settings (Key, Value) VALUES ($key, $value) ON CONFLICT(Key) DO UPDATE SET Value = excluded.Value;",
+        ("$key", key), ("$value", JsonSerializer.Serialize(value)));
 }

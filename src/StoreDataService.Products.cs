@@ -110,35 +110,13 @@ public sealed partial class StoreDataService
     /// <summary>
     /// The variants of one product, or of every product when no SKU is given.
     /// </summary>
-    public IReadOnlyList<ProductVariant> LoadVariants(string? productSku = null)
-    {
-        var variants = new List<ProductVariant>();
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = """
-        SELECT ProductSku, Size, Color, Sku, Stock, PriceAdjustment FROM ProductVariants
-        WHERE $productSku IS NULL OR ProductSku = $productSku
-        ORDER BY Sku;
-        """;
-        command.Parameters.AddWithValue("$productSku", (object?)productSku ?? DBNull.Value);
-        using var reader = command.ExecuteReader();
-        while (reader.Read())
+    public IReadOnlyList<ProductVariant> LoadVariants(string? productSku = null) => Query(
+        "SELECT ProductSku, Size, Color, Sku, Stock, PriceAdjustment FROM ProductVariants WHERE $productSku IS NULL OR ProductSku = $productSku ORDER BY Sku;",
+        r => new ProductVariant
         {
-            variants.Add(new ProductVariant
-            {
-                ProductSku = reader.GetString(0),
-                Size = reader.GetString(1),
-                Color = reader.GetString(2),
-                Sku = reader.GetString(3),
-                Stock = reader.GetInt32(4),
-                PriceAdjustment = reader.GetInt64(5),
-            });
-        }
-
-        return variants;
-    }
+            ProductSku = r.GetString(0), Size = r.GetString(1), Color = r.GetString(2), Sku = r.GetString(3), Stock = r.GetInt32(4), PriceAdjustment = r.GetInt64(5),
+        },
+        ("$productSku", (object?)productSku ?? DBNull.Value));
 
     public void AddVariant(ProductVariant variant)
     {
@@ -156,46 +134,16 @@ public sealed partial class StoreDataService
         Execute("DELETE FROM ProductVariants WHERE Sku = $sku;", ("$sku", sku));
     }
 
-    private IReadOnlyList<Product> QueryProducts(string sql, params (string Name, object Value)[] parameters)
-    {
-        var products = new List<Product>();
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = sql;
-        foreach (var (name, value) in parameters)
+    private IReadOnlyList<Product> QueryProducts(string sql, params (string Name, object Value)[] parameters) => Query(
+        sql,
+        r => new Product
         {
-            command.Parameters.AddWithValue(name, value);
-        }
-
-        using var reader = command.ExecuteReader();
-        while (reader.Read())
-        {
-            products.Add(new Product
-            {
-                Sku = reader.GetString(0),
-                Name = reader.GetString(1),
-                Barcode = reader.GetString(2),
-                Category = reader.GetString(3),
-                Brand = reader.GetString(4),
-                Gender = reader.GetString(5),
-                Age = reader.GetString(6),
-                Size = reader.GetString(7),
-                Unit = reader.GetString(8),
-                Stock = reader.GetInt32(9),
-                Threshold = reader.GetInt32(10),
-                PurchasePrice = reader.GetInt64(11),
-                UnitPrice = reader.GetInt64(12),
-                WholesalePrice = reader.GetInt64(13),
-                VatRate = (decimal)reader.GetDouble(14),
-                IsArchived = reader.GetInt32(15) == 1,
-                PhotoData = reader.IsDBNull(16) ? null : (byte[])reader.GetValue(16),
-            });
-        }
-
-        return products;
-    }
+            Sku = r.GetString(0), Name = r.GetString(1), Barcode = r.GetString(2), Category = r.GetString(3), Brand = r.GetString(4),
+            Gender = r.GetString(5), Age = r.GetString(6), Size = r.GetString(7), Unit = r.GetString(8), Stock = r.GetInt32(9),
+            Threshold = r.GetInt32(10), PurchasePrice = r.GetInt64(11), UnitPrice = r.GetInt64(12), WholesalePrice = r.GetInt64(13),
+            VatRate = (decimal)r.GetDouble(14), IsArchived = r.GetInt32(15) == 1, PhotoData = r.IsDBNull(16) ? null : (byte[])r.GetValue(16),
+        },
+        parameters);
 
     /// <summary>
     /// Runs the statements of sql with the given parameters.

@@ -97,80 +97,31 @@ public sealed partial class StoreDataService
         return sale;
     }
 
-    public Sale? LoadSale(string receiptNumber)
-    {
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = """
+    public Sale? LoadSale(string receiptNumber) => Query(
+        """
         SELECT ReceiptNumber, SoldAt, Cashier, PaymentMethod, Total, IsCancelled, DiscountAmount, CustomerPhone
         FROM Sales WHERE ReceiptNumber = $receipt;
-        """;
-        command.Parameters.AddWithValue("$receipt", receiptNumber.Trim());
-        using var reader = command.ExecuteReader();
-        return reader.Read()
-            ? new Sale
-            {
-                ReceiptNumber = reader.GetString(0),
-                SoldAt = DateTime.Parse(reader.GetString(1)),
-                Cashier = reader.GetString(2),
-                PaymentMethod = reader.GetString(3),
-                Total = reader.GetInt64(4),
-                IsCancelled = reader.GetInt32(5) == 1,
-                DiscountAmount = reader.GetInt64(6),
-                CustomerPhone = reader.GetString(7),
-            }
-            : null;
-    }
-
-    public IReadOnlyList<SaleItem> LoadSaleItems(string receiptNumber)
-    {
-        var items = new List<SaleItem>();
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = """
-        SELECT ReceiptNumber, Sku, VariantSku, ProductName, Quantity, UnitPrice, UnitCost
-        FROM SaleItems WHERE ReceiptNumber = $receipt ORDER BY Id;
-        """;
-        command.Parameters.AddWithValue("$receipt", receiptNumber.Trim());
-        using var reader = command.ExecuteReader();
-        while (reader.Read())
+        """,
+        r => new Sale
         {
-            items.Add(new SaleItem
-            {
-                ReceiptNumber = reader.GetString(0),
-                Sku = reader.GetString(1),
-                VariantSku = reader.GetString(2),
-                ProductName = reader.GetString(3),
-                Quantity = reader.GetInt32(4),
-                UnitPrice = reader.GetInt64(5),
-                UnitCost = reader.GetInt64(6),
-            });
-        }
+            ReceiptNumber = r.GetString(0), SoldAt = DateTime.Parse(r.GetString(1)), Cashier = r.GetString(2), PaymentMethod = r.GetString(3),
+            Total = r.GetInt64(4), IsCancelled = r.GetInt32(5) == 1, DiscountAmount = r.GetInt64(6), CustomerPhone = r.GetString(7),
+        },
+        ("$receipt", receiptNumber.Trim())).FirstOrDefault();
 
-        return items;
-    }
-
-    public IReadOnlyList<SalePayment> LoadSalePayments(string receiptNumber)
-    {
-        var payments = new List<SalePayment>();
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = "SELECT Method, Amount, Reference FROM SalePayments WHERE ReceiptNumber = $receipt ORDER BY Id;";
-        command.Parameters.AddWithValue("$receipt", receiptNumber.Trim());
-        using var reader = command.ExecuteReader();
-        while (reader.Read())
+    public IReadOnlyList<SaleItem> LoadSaleItems(string receiptNumber) => Query(
+        "SELECT ReceiptNumber, Sku, VariantSku, ProductName, Quantity, UnitPrice, UnitCost FROM SaleItems WHERE ReceiptNumber = $receipt ORDER BY Id;",
+        r => new SaleItem
         {
-            payments.Add(new SalePayment(reader.GetString(0), reader.GetInt64(1), reader.GetString(2)));
-        }
+            ReceiptNumber = r.GetString(0), Sku = r.GetString(1), VariantSku = r.GetString(2), ProductName = r.GetString(3),
+            Quantity = r.GetInt32(4), UnitPrice = r.GetInt64(5), UnitCost = r.GetInt64(6),
+        },
+        ("$receipt", receiptNumber.Trim()));
 
-        return payments;
-    }
+    public IReadOnlyList<SalePayment> LoadSalePayments(string receiptNumber) => Query(
+        "SELECT Method, Amount, Reference FROM SalePayments WHERE ReceiptNumber = $receipt ORDER BY Id;",
+        r => new SalePayment(r.GetString(0), r.GetInt64(1), r.GetString(2)),
+        ("$receipt", receiptNumber.Trim()));
 
     /// <summary>
     /// Customers whose phone holds the text or whose name holds it, ignoring case.
@@ -204,35 +155,14 @@ public sealed partial class StoreDataService
         return (int)(long)command.ExecuteScalar()!;
     }
 
-    public IReadOnlyList<SuspendedCart> LoadSuspendedCarts()
-    {
-        var carts = new List<SuspendedCart>();
-        using var connection = new SqliteConnection(ConnectionString);
-        connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = """
-        SELECT Id, Label, CustomerPhone, DiscountPercent, DiscountReason, Cashier, CreatedAt, Items
-        FROM SuspendedCarts ORDER BY Id;
-        """;
-        using var reader = command.ExecuteReader();
-        while (reader.Read())
+    public IReadOnlyList<SuspendedCart> LoadSuspendedCarts() => Query(
+        "SELECT Id, Label, CustomerPhone, DiscountPercent, DiscountReason, Cashier, CreatedAt, Items FROM SuspendedCarts ORDER BY Id;",
+        r => new SuspendedCart
         {
-            carts.Add(new SuspendedCart
-            {
-                Id = reader.GetInt32(0),
-                Label = reader.GetString(1),
-                CustomerPhone = reader.IsDBNull(2) ? null : reader.GetString(2),
-                DiscountPercent = (decimal)reader.GetDouble(3),
-                DiscountReason = reader.GetString(4),
-                Cashier = reader.GetString(5),
-                CreatedAt = DateTime.Parse(reader.GetString(6)),
-                Items = JsonSerializer.Deserialize<List<CartItem>>(reader.GetString(7)) ?? [],
-            });
-        }
-
-        return carts;
-    }
+            Id = r.GetInt32(0), Label = r.GetString(1), CustomerPhone = r.IsDBNull(2) ? null : r.GetString(2),
+            DiscountPercent = (decimal)r.GetDouble(3), DiscountReason = r.GetString(4), Cashier = r.GetString(5),
+            CreatedAt = DateTime.Parse(r.GetString(6)), Items = JsonSerializer.Deserialize<List<CartItem>>(r.GetString(7)) ?? [],
+        });
 
     public void DeleteSuspendedCart(int id)
     {
