@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Globalization;
 using CommerceDeDetail.Models;
 
@@ -116,6 +117,37 @@ public sealed class ProductImportService
             {
                 store.SetProductPhoto(product.Sku, File.ReadAllBytes(file));
                 count++;
+            }
+        }
+
+        return count;
+    }
+
+    /// <summary>
+    /// Downloads the photo of each active product that has none from a supplier site's address
+    /// holding {sku} or {barcode}, keeps the answers that are images and says how many.
+    /// </summary>
+    public async Task<int> DownloadSupplierPhotosAsync(string urlTemplate, HttpClient client)
+    {
+        if (!urlTemplate.Contains("{sku}") && !urlTemplate.Contains("{barcode}"))
+        {
+            throw new InvalidOperationException("L’adresse doit contenir {sku} ou {barcode}.");
+        }
+
+        var count = 0;
+        foreach (var product in store.LoadProducts(true).Where(p => p.PhotoData is null && !p.IsArchived))
+        {
+            if (urlTemplate.Contains("{barcode}") && product.Barcode.Length == 0) continue;
+            var url = urlTemplate.Replace("{sku}", Uri.EscapeDataString(product.Sku)).Replace("{barcode}", Uri.EscapeDataString(product.Barcode));
+            try
+            {
+                using var response = await client.GetAsync(url);
+                if (!response.IsSuccessStatusCode || response.Content.Headers.ContentType?.MediaType?.StartsWith("image/") != true) continue;
+                store.SetProductPhoto(product.Sku, await response.Content.ReadAsByteArrayAsync());
+                count++;
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or UriFormatException or InvalidOperationException)
+            {
             }
         }
 
