@@ -436,7 +436,7 @@ public partial class MainWindow
 
     private void ClosePayment_Click(object sender, RoutedEventArgs e)
     {
-        PaymentOverlay.Visibility = Visibility.Collapsed;
+        PaymentOverlay.Visibility = PaymentEditor.Visibility = Visibility.Collapsed;
         foreach (var box in new[] { CashReceivedBox, PaymentReferenceBox, StoreCreditCodeBox, MixedCashBox, MixedCardBox, MixedMobileMoneyBox, MixedStoreCreditBox, MixedTpeReferenceBox, MixedMobileMoneyReferenceBox, MixedStoreCreditCodeBox })
             box.Clear();
     }
