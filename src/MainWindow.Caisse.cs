@@ -25,7 +25,6 @@ public partial class MainWindow
     private void ReloadCaisse()
     {
         catalogueSource = storeDataService.LoadProducts(true).Where(p => !p.IsArchived).ToList();
-        caisseVariantSizes = storeDataService.LoadVariants().ToDictionary(v => v.Sku, v => v.Size, StringComparer.OrdinalIgnoreCase);
         reloadingCaisseFilters = true;
         FillCaisseFilter(CaisseGenderFilter, catalogueSource.Select(p => p.Gender), "Tous genres");
         FillCaisseFilter(CaisseAgeFilter, catalogueSource.Select(p => p.Age), "Tous âges");
@@ -411,7 +410,7 @@ public partial class MainWindow
 
         AfterSaleRecorded(sale);
         var change = payments.Sum(p => p.Amount) - sale.Total;
-        var text = receiptService.BuildReceipt(sale, storeDataService.LoadSaleItems(sale.ReceiptNumber), storeDataService.LoadSalePayments(sale.ReceiptNumber), storeDataService.LoadCompanyProfile(), storeDataService.LoadBillingDetails("company"), change);
+        var text = BuildReceipt(sale, change);
         receiptService.Save(sale, text);
         PrintAndArchive(text, "Ticket " + sale.ReceiptNumber, receipt: true);
         ClearCart_Click(sender, e);
@@ -419,6 +418,12 @@ public partial class MainWindow
         CaisseTicketText.Text = $"Dernier ticket : {sale.ReceiptNumber} — monnaie {change:N0}";
         ReloadCaisse();
     }
+
+    private string BuildReceipt(Sale sale, decimal change = 0) => receiptService.BuildReceipt(
+        sale, storeDataService.LoadSaleItems(sale.ReceiptNumber), storeDataService.LoadSalePayments(sale.ReceiptNumber),
+        storeDataService.LoadCompanyProfile(), storeDataService.LoadBillingDetails("company"), change);
+
+    private byte[]? CataloguePhoto(string sku) => catalogueSource.FirstOrDefault(p => p.Sku == sku)?.PhotoData;
 
     private void PrintAndArchive(string text, string title, bool receipt)
     {
@@ -458,10 +463,9 @@ public partial class MainWindow
             return;
         }
 
-        var photos = catalogueSource.ToDictionary(p => p.Sku, p => p.PhotoData);
         foreach (var item in CartCalculator.CloneAll(cart.Items))
         {
-            item.PhotoData = photos.GetValueOrDefault(item.ProductSku);
+            item.PhotoData = CataloguePhoto(item.ProductSku);
             cartItems.Add(item);
         }
 

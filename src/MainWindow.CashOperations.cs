@@ -35,15 +35,7 @@ public partial class MainWindow
 
     private void RunOperation(string title, Action action)
     {
-        try
-        {
-            action();
-        }
-        catch (Exception ex) when (ex is InvalidOperationException or Microsoft.Data.Sqlite.SqliteException)
-        {
-            ShowError(title, ex);
-        }
-
+        Run(title, action);
         RefreshCashSession();
     }
 
@@ -110,9 +102,8 @@ public partial class MainWindow
     {
         if (cartItems.Count > 0) throw new InvalidOperationException("Mettez d’abord en attente ou videz le panier en cours.");
         var data = storeDataService.LoadSaleEditData(OperationReceiptNumber());
-        var photos = catalogueSource.ToDictionary(p => p.Sku, p => p.PhotoData);
         foreach (var item in storeDataService.LoadSaleItems(data.ReceiptNumber))
-            cartItems.Add(new CartItem { ProductSku = item.Sku, VariantSku = item.VariantSku, Name = item.ProductName, UnitPrice = item.UnitPrice, Quantity = item.Quantity, PhotoData = photos.GetValueOrDefault(item.Sku) });
+            cartItems.Add(new CartItem { ProductSku = item.Sku, VariantSku = item.VariantSku, Name = item.ProductName, UnitPrice = item.UnitPrice, Quantity = item.Quantity, PhotoData = CataloguePhoto(item.Sku) });
         SetCaisseCustomer(storeDataService.LoadCustomers().FirstOrDefault(c => c.Phone == data.CustomerPhone));
         DiscountPercentBox.Clear();
         discountAmountOverride = data.DiscountAmount > 0 ? data.DiscountAmount : null;
@@ -150,7 +141,6 @@ public partial class MainWindow
     private void ReprintReceipt_Click(object sender, RoutedEventArgs e) => RunOperation("Réimpression", () =>
     {
         var sale = storeDataService.LoadSale(ReprintReceiptNumberBox.Text) ?? throw new InvalidOperationException("Ticket introuvable.");
-        var text = receiptService.BuildReceipt(sale, storeDataService.LoadSaleItems(sale.ReceiptNumber), storeDataService.LoadSalePayments(sale.ReceiptNumber), storeDataService.LoadCompanyProfile(), storeDataService.LoadBillingDetails("company"));
-        PrintAndArchive("DUPLICATA\n" + text, "Duplicata " + sale.ReceiptNumber, receipt: true);
+        PrintAndArchive("DUPLICATA\n" + BuildReceipt(sale), "Duplicata " + sale.ReceiptNumber, receipt: true);
     });
 }

@@ -152,14 +152,7 @@ public sealed partial class StoreDataService
     {
         using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = sql;
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-
+        using var command = Command(connection, null, sql, parameters);
         command.ExecuteNonQuery();
     }
 
@@ -168,14 +161,7 @@ public sealed partial class StoreDataService
         var rows = new List<T>();
         using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
-
-        using var command = connection.CreateCommand();
-        command.CommandText = sql;
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-
+        using var command = Command(connection, null, sql, parameters);
         using var reader = command.ExecuteReader();
         while (reader.Read())
         {
@@ -183,5 +169,21 @@ public sealed partial class StoreDataService
         }
 
         return rows;
+    }
+
+    /// <summary>
+    /// A command with its parameters, in the given transaction when there is one.
+    /// </summary>
+    private static SqliteCommand Command(SqliteConnection connection, SqliteTransaction? transaction, string sql, params (string Name, object Value)[] parameters)
+    {
+        var command = connection.CreateCommand();
+        command.Transaction = transaction;
+        command.CommandText = sql;
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+
+        return command;
     }
 }

@@ -211,16 +211,6 @@ public sealed partial class StoreDataService
             ("$occurredAt", DateTime.Now.ToString("s")), ("$reference", reference)).ExecuteNonQuery();
     }
 
-    private static SqliteCommand Command(SqliteTransaction transaction, string sql, params (string Name, object Value)[] parameters)
-    {
-        var command = transaction.Connection!.CreateCommand();
-        command.Transaction = transaction;
-        command.CommandText = sql;
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-
-        return command;
-    }
+    private static SqliteCommand Command(SqliteTransaction transaction, string sql, params (string Name, object Value)[] parameters) =>
+        Command(transaction.Connection!, transaction, sql, parameters);
 }

@@ -68,13 +68,15 @@ public sealed class BackendApiService
                 return;
             }
 
-            object? body = context.Request.Url?.AbsolutePath.TrimEnd('/') switch
+            var path = context.Request.Url?.AbsolutePath.TrimEnd('/');
+            var variants = path == "/products" ? store.LoadVariants().ToLookup(v => v.ProductSku) : null;
+            object? body = path switch
             {
                 "/health" => new { Status = "ok" },
                 "/products" => store.LoadProducts(false).Where(p => !p.IsArchived).Select(p => new
                 {
                     p.Sku, p.Name, p.Barcode, p.Category, p.Brand, p.UnitPrice, p.Stock,
-                    Variants = store.LoadVariants(p.Sku).Select(v => new { v.Sku, v.Size, v.Color, v.Stock, Price = p.UnitPrice + v.PriceAdjustment })
+                    Variants = variants![p.Sku].Select(v => new { v.Sku, v.Size, v.Color, v.Stock, Price = p.UnitPrice + v.PriceAdjustment })
                 }).ToList(),
                 _ => null
             };

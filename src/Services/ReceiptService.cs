@@ -18,16 +18,16 @@ public sealed class ReceiptService
     public string BuildReceipt(Sale sale, IReadOnlyList<SaleItem> items, IReadOnlyList<SalePayment> payments, CompanyProfile company, BillingDetails billing, decimal change = 0)
     {
         var text = new StringBuilder();
-        void Line(string label, string value = "")
+        // A field is printed only when it holds something.
+        void Line(string label, string value)
         {
-            if (value.Length > 0) text.AppendLine($"{label}{value}");
-            else if (label.Length > 0 && !label.EndsWith(": ")) text.AppendLine(label);
+            if (value.Length > 0) text.AppendLine(label + value);
         }
 
-        Line(company.Name);
-        Line(billing.LegalForm);
-        Line(billing.Activity);
-        Line(billing.Address.Length > 0 ? billing.Address : company.Address);
+        Line("", company.Name);
+        Line("", billing.LegalForm);
+        Line("", billing.Activity);
+        Line("", billing.Address.Length > 0 ? billing.Address : company.Address);
         Line("Tél : ", company.Phone);
         Line("Fax : ", billing.Fax);
         Line("Email : ", billing.Email.Length > 0 ? billing.Email : company.Email);
@@ -57,7 +57,7 @@ public sealed class ReceiptService
 
         if (change > 0) text.AppendLine($"Monnaie rendue : {change:0}");
         if (sale.IsCancelled) text.AppendLine("*** TICKET ANNULÉ ***");
-        Line(billing.TaxNote);
+        Line("", billing.TaxNote);
         text.AppendLine("Merci de votre visite !");
         return text.ToString();
     }

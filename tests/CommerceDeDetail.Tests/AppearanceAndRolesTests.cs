@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using CommerceDeDetail.Services;
 
 namespace CommerceDeDetail.Tests;
@@ -37,10 +36,7 @@ public class AppearanceAndRolesTests
         using var folder = new TestFolder();
         foreach (var sku in new[] { "A", "B", "C" }) folder.Store.SaveProduct(ProductTests.Robe(sku));
         folder.Store.SetProductPhoto("C", [9]);
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = TestFolder.FreeLoopbackPort();
         using var server = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
         server.Start();
         var requested = new List<string>();

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using CommerceDeDetail.Models;
 using CommerceDeDetail.Services;
 
@@ -69,10 +67,7 @@ public class ReportTests
         folder.Store.SaveProduct(ProductTests.Robe("A"));
         folder.Store.SaveProduct(ProductTests.Robe("Z"));
         folder.Store.SetProductsArchived(["Z"], true);
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = TestFolder.FreeLoopbackPort();
         var api = new BackendApiService(folder.Store, port);
 
         api.Start();

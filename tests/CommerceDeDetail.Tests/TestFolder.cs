@@ -16,6 +16,18 @@ public sealed class TestFolder : IDisposable
 
     public StoreDataService Store { get; }
 
+    /// <summary>
+    /// A loopback port that is free now, for a test's own server.
+    /// </summary>
+    public static int FreeLoopbackPort()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     public string File(string name) => System.IO.Path.Combine(Path, name);
 
     public void Dispose()
