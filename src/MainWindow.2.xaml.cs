@@ -179,7 +179,7 @@ public partial class MainWindow : Window
     internal TextBox PurchaseSupplierBox = new();
     internal TextBox PurchaseTotalBox = new();
     internal TextBox PurchaseStatusBox = new();
-    internal TextBox PurchaseLinesBox = new();
+    internal TextBox PurchaseLinesBox = new() { AcceptsReturn = true };
     internal DataGrid PurchasesGrid = new();
 
     // Stocks

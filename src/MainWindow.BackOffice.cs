@@ -113,14 +113,18 @@ public partial class MainWindow
             Name = SupplierNameBox.Text, Phone = SupplierPhoneBox.Text.Trim(), Contact = SupplierContactBox.Text.Trim(),
             Email = SupplierEmailBox.Text.Trim(), Address = SupplierAddressBox.Text.Trim(), PaymentTerms = SupplierPaymentTermsBox.Text.Trim()
         });
-        selectedSupplierName = SupplierNameBox.Text.Trim();
-        ReloadAchats();
+        ClearSupplier();
     });
 
     private void DeleteSupplier_Click(object sender, RoutedEventArgs e)
     {
         if (selectedSupplierName is null) return;
         storeDataService.DeleteSupplier(selectedSupplierName);
+        ClearSupplier();
+    }
+
+    private void ClearSupplier()
+    {
         selectedSupplierName = null;
         foreach (var box in new[] { SupplierNameBox, SupplierPhoneBox, SupplierContactBox, SupplierEmailBox, SupplierAddressBox, SupplierPaymentTermsBox }) box.Clear();
         ReloadAchats();

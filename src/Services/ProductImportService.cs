@@ -38,6 +38,7 @@ public sealed class ProductImportService
             var values = SplitCsvLine(line, separator);
             return (IReadOnlyDictionary<string, string>)header
                 .Select((name, index) => (name, value: index < values.Count ? values[index] : string.Empty))
+                .Where(pair => pair.name.Length > 0)
                 .ToDictionary(pair => pair.name, pair => pair.value, StringComparer.OrdinalIgnoreCase);
         }));
     }

@@ -18,7 +18,7 @@ public class ProductTests
         var store = folder.Store;
         store.SaveProduct(Robe());
         store.SetProductPhoto("R1", [1, 2, 3]);
-        var update = Robe(name: "Robe longue", stock: 7);
+        var update = Robe("r1", "Robe longue", 7);
         store.SaveProduct(update);
 
         var withPhoto = Assert.Single(store.LoadProducts(true));
@@ -92,8 +92,8 @@ public class ProductTests
         folder.Store.SaveProduct(Robe());
         File.WriteAllLines(folder.File("produits.csv"),
         [
-            "sku;Name;Barcode;UnitPrice;Stock;Category",
-            "R1;\"Robe; rouge\";377R1;5 500;3;Robes",
+            "sku;Name;Barcode;UnitPrice;Stock;Category;;",
+            "r1;\"Robe; rouge\";377R1;5 500;3;Robes",
             "P2;Pantalon;;4000,00;8;Bas",
             ";Sans SKU;;1;1;",
         ]);
