@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace CommerceDeDetail;
 
 /// <summary>
-/// The brushes of each appearance (PageBrush, SurfaceBrush, TextBrush, AccentBrush) and the
+/// The brushes of each appearance (PageBrush, SurfaceBrush, TextBrush) and the
 /// CaisseTabControlTemplate, which shows the selected tab without headers since the navigation
 /// bar chooses the tab.
 /// </summary>
@@ -27,7 +27,6 @@ public static class CaisseTheme
         resources["PageBrush"] = Brush(dark ? "#111827" : "#F8FAFC");
         resources["SurfaceBrush"] = Brush(dark ? "#1F2937" : "#FFFFFF");
         resources["TextBrush"] = Brush(dark ? "#F9FAFB" : "#111827");
-        resources["AccentBrush"] = Brush(dark ? "#F59E0B" : "#2563EB");
         resources["CaisseTabControlTemplate"] = XamlReader.Parse(
             "<ControlTemplate TargetType=\"TabControl\" xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">"
             + "<ContentPresenter x:Name=\"PART_SelectedContentHost\" ContentSource=\"SelectedContent\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\" />"

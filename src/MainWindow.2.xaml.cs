@@ -535,6 +535,7 @@ public partial class MainWindow : Window
         Grid.SetRow(RightPanel, 1);
         Grid.SetColumn(RightPanel, 1);
         CaisseSurface.Children.Add(RightPanel);
+        foreach (var overlay in new[] { OperationsOverlay, PaymentOverlay }) overlay.SetResourceReference(Border.BackgroundProperty, "SurfaceBrush");
         Grid.SetRowSpan(OperationsOverlay, 2);
         Grid.SetColumnSpan(OperationsOverlay, 2);
         CaisseSurface.Children.Add(OperationsOverlay);

@@ -90,6 +90,7 @@ public partial class MainWindow
         if (line is not null)
         {
             line.Quantity += quantity;
+            CartItemsControl.Items.Refresh();
         }
         else
         {
@@ -481,6 +482,7 @@ public partial class MainWindow
     private void ClearCart_Click(object sender, RoutedEventArgs e)
     {
         cartItems.Clear();
+        editingReceiptNumber = null;
         discountAmountOverride = null;
         DiscountPercentBox.Clear();
         DiscountAmountBox.Clear();

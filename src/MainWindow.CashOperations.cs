@@ -21,6 +21,7 @@ public partial class MainWindow
         ReturnTypeCombo.ItemsSource ??= new[] { StoreDataService.CashMethod, StoreDataService.StoreCreditMethod };
         if (ReturnTypeCombo.SelectedIndex < 0) ReturnTypeCombo.SelectedIndex = 0;
         RefreshCashSession();
+        ReloadReports();
     }
 
     private void RefreshCashSession()
@@ -102,8 +103,8 @@ public partial class MainWindow
     {
         if (cartItems.Count > 0) throw new InvalidOperationException("Mettez d’abord en attente ou videz le panier en cours.");
         var data = storeDataService.LoadSaleEditData(OperationReceiptNumber());
-        foreach (var item in storeDataService.LoadSaleItems(data.ReceiptNumber))
-            cartItems.Add(new CartItem { ProductSku = item.Sku, VariantSku = item.VariantSku, Name = item.ProductName, UnitPrice = item.UnitPrice, Quantity = item.Quantity, PhotoData = CataloguePhoto(item.Sku) });
+        foreach (var (item, quantity) in storeDataService.LoadUnreturnedSaleItems(data.ReceiptNumber))
+            cartItems.Add(new CartItem { ProductSku = item.Sku, VariantSku = item.VariantSku, Name = item.ProductName, UnitPrice = item.UnitPrice, Quantity = quantity, PhotoData = CataloguePhoto(item.Sku) });
         SetCaisseCustomer(storeDataService.LoadCustomers().FirstOrDefault(c => c.Phone == data.CustomerPhone));
         DiscountPercentBox.Clear();
         discountAmountOverride = data.DiscountAmount > 0 ? data.DiscountAmount : null;

@@ -150,8 +150,12 @@ public partial class MainWindow : Window
         PreviewLostKeyboardFocus += HandleScannerFocusChange;
         Deactivated += (_, _) => ResetScannerBuffer();
         // Stopping the clock on close keeps the one-second tick from firing against a window that
-        // is gone.
-        Closed += (_, _) => caisseClockTimer.Stop();
+        // is gone; stopping the local API frees its port for the next sign-in.
+        Closed += (_, _) =>
+        {
+            caisseClockTimer.Stop();
+            backendApiService.Stop();
+        };
     }
 
     /// <summary>

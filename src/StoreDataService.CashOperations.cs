@@ -63,8 +63,9 @@ public sealed partial class StoreDataService
 
     /// <summary>
     /// Returns a quantity of one line of a receipt (found by SKU or variant SKU), no more than was
-    /// sold less what was already returned: the stock is put back and the money refunded in cash
-    /// or given as a store credit, which is returned with it.
+    /// sold less what was already returned: the stock is put back and the line's share of what was
+    /// paid, after the ticket's discount, refunded in cash or given as a store credit, which is
+    /// returned with it.
     /// </summary>
     public (SaleReturn Return, StoreCredit? Credit) ReturnSale(string receiptNumber, string sku, int quantity, bool asStoreCredit, string reason, string cashier)
     {
@@ -84,7 +85,8 @@ public sealed partial class StoreDataService
         {
             ReturnNumber = $"R{now:yyyyMMdd}-{(long)Command(transaction, "SELECT COALESCE(MAX(Id), 0) + 1 FROM SalesReturns;").ExecuteScalar()!:D6}",
             ReceiptNumber = sale.ReceiptNumber, Sku = item.Sku, VariantSku = item.VariantSku, Quantity = quantity,
-            Amount = item.UnitPrice * quantity, Type = asStoreCredit ? StoreCreditMethod : CashMethod, Reason = reason.Trim(),
+            Amount = sale.DiscountAmount == 0 ? item.UnitPrice * quantity : Math.Round(item.UnitPrice * quantity * sale.Total / (sale.Total + sale.DiscountAmount)),
+            Type = asStoreCredit ? StoreCreditMethod : CashMethod, Reason = reason.Trim(),
             Cashier = cashier, OccurredAt = now
         };
         Command(transaction,
@@ -122,7 +124,8 @@ public sealed partial class StoreDataService
 
     /// <summary>
     /// Cancels a whole ticket: every line not yet returned goes back to stock, and what was not yet
-    /// refunded is refunded, cash first up to what was paid in cash, the rest externally.
+    /// refunded is refunded, cash first up to what was paid in cash, then onto the store credits
+    /// it was paid with, the rest externally.
     /// </summary>
     public TicketCancellation CancelTicket(string receiptNumber, string cashier)
     {
@@ -130,20 +133,28 @@ public sealed partial class StoreDataService
         if (sale.IsCancelled) throw new InvalidOperationException("Ce ticket est déjà annulé.");
         var returns = LoadSalesReturns().Where(r => r.ReceiptNumber == sale.ReceiptNumber).ToList();
         var refundable = sale.Total - returns.Sum(r => r.Amount);
-        var cash = Math.Min(refundable, LoadSalePayments(sale.ReceiptNumber).Where(p => p.Method == CashMethod).Sum(p => p.Amount));
+        var payments = LoadSalePayments(sale.ReceiptNumber);
+        var cash = Math.Min(refundable, payments.Where(p => p.Method == CashMethod).Sum(p => p.Amount));
         var restocked = 0;
+        var credited = 0m;
 
         using (var connection = new SqliteConnection(ConnectionString))
         {
             connection.Open();
             using var transaction = connection.BeginTransaction();
             Command(transaction, "UPDATE Sales SET IsCancelled = 1 WHERE ReceiptNumber = $receipt;", ("$receipt", sale.ReceiptNumber)).ExecuteNonQuery();
-            foreach (var item in LoadSaleItems(sale.ReceiptNumber))
+            foreach (var (item, quantity) in LoadUnreturnedSaleItems(sale.ReceiptNumber))
             {
-                var quantity = item.Quantity - returns.Where(r => r.Sku == item.Sku && r.VariantSku == item.VariantSku).Sum(r => r.Quantity);
-                if (quantity <= 0) continue;
                 ChangeStock(transaction, item.Sku, item.VariantSku, quantity, item.ProductName, "Annulation", sale.ReceiptNumber);
                 restocked += quantity;
+            }
+
+            foreach (var payment in payments.Where(p => p.Method == StoreCreditMethod))
+            {
+                var amount = Math.Min(refundable - cash - credited, payment.Amount);
+                if (amount <= 0) break;
+                Command(transaction, "UPDATE StoreCredits SET Balance = Balance + $amount WHERE Code = $code;", ("$amount", (long)amount), ("$code", payment.Reference)).ExecuteNonQuery();
+                credited += amount;
             }
 
             transaction.Commit();
@@ -154,13 +165,13 @@ public sealed partial class StoreDataService
         return new TicketCancellation
         {
             ReceiptNumber = sale.ReceiptNumber, TotalAmount = refundable, CashRefundAmount = cash,
-            ExternalRefundAmount = refundable - cash, RestockedItemsCount = restocked, CancelledAt = DateTime.Now
+            ExternalRefundAmount = refundable - cash - credited, RestockedItemsCount = restocked, CancelledAt = DateTime.Now
         };
     }
 
     /// <summary>
-    /// What the till takes back to edit a ticket (its lines through LoadSaleItems); confirming the
-    /// new sale cancels this one.
+    /// What the till takes back to edit a ticket (its lines through LoadUnreturnedSaleItems);
+    /// confirming the new sale cancels this one.
     /// </summary>
     public SaleEditData LoadSaleEditData(string receiptNumber)
     {
@@ -174,5 +185,17 @@ public sealed partial class StoreDataService
                 DiscountPercent = (decimal)r.GetDouble(0), DiscountReason = r.GetString(1)
             },
             ("$receipt", sale.ReceiptNumber))[0];
+    }
+
+    /// <summary>
+    /// Each line of a receipt with its quantity less what was returned; lines returned in full are
+    /// left out.
+    /// </summary>
+    public IReadOnlyList<(SaleItem Item, int Quantity)> LoadUnreturnedSaleItems(string receiptNumber)
+    {
+        var returns = LoadSalesReturns().Where(r => r.ReceiptNumber == receiptNumber.Trim()).ToList();
+        return LoadSaleItems(receiptNumber)
+            .Select(i => (i, i.Quantity - returns.Where(r => r.Sku == i.Sku && r.VariantSku == i.VariantSku).Sum(r => r.Quantity)))
+            .Where(line => line.Item2 > 0).ToList();
     }
 }

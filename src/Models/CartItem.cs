@@ -58,6 +58,8 @@ public sealed class CartItem : INotifyPropertyChanged
     [JsonIgnore]
     public decimal LineTotal => UnitPrice * Quantity;
 
+    public override string ToString() => $"{Quantity} x {Name} — {LineTotal:N0}";
+
     private void OnPropertyChanged([CallerMemberName] string? name = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));

@@ -42,6 +42,8 @@ public sealed class Product
     public byte[]? PhotoData { get; set; }
 
     public bool IsArchived { get; set; }
+
+    public override string ToString() => $"{Name} ({Sku}) — {UnitPrice:N0}";
 }
 
 /// <summary>

@@ -93,8 +93,8 @@ public class BackOfficeTests
 
         var total = store.LoadProfitReport(DateTime.Today, DateTime.Today, "Jour").Total;
 
-        Assert.Equal((2, 16500m, 500m, 5000m, 6000m, 1), (total.SalesCount, total.GrossSales, total.Discounts, total.Returns, total.CostOfGoods, total.MissingCostLines));
-        Assert.Equal((11000m, 5000m), (total.NetRevenue, total.Profit));
+        Assert.Equal((2, 16500m, 500m, 4839m, 6000m, 1), (total.SalesCount, total.GrossSales, total.Discounts, total.Returns, total.CostOfGoods, total.MissingCostLines));
+        Assert.Equal((11161m, 5161m), (total.NetRevenue, total.Profit));
 
         var entries = new[]
         {

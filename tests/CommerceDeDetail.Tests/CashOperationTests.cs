@@ -37,19 +37,19 @@ public class CashOperationTests
         var (asCredit, credit) = store.ReturnSale(sale.ReceiptNumber, "r1-m", 1, true, "couleur", "awa");
 
         Assert.Null(noCredit);
-        Assert.Equal((5000m, "Espèces"), (cash.Amount, cash.Type));
-        Assert.Equal((5500m, 5500m, asCredit.ReturnNumber), (credit!.OriginalAmount, store.LoadStoreCredit(credit.Code)!.Balance, credit.SourceReturnNumber));
+        Assert.Equal((4839m, "Espèces"), (cash.Amount, cash.Type));
+        Assert.Equal((5323m, 5323m, asCredit.ReturnNumber), (credit!.OriginalAmount, store.LoadStoreCredit(credit.Code)!.Balance, credit.SourceReturnNumber));
         Assert.Equal(9, store.LoadProducts(false)[0].Stock);
         Assert.Equal(4, store.LoadVariants("R1")[0].Stock);
         Assert.Equal(2, store.LoadSalesReturns().Count);
         Assert.Equal(2, store.LoadStockMovements().Count(m => m.MovementType == "Retour"));
-        Assert.Equal(10000m, store.CloseCashSession(10000).ExpectedAmount);
+        Assert.Equal(10161m, store.CloseCashSession(10000).ExpectedAmount);
         Assert.Throws<InvalidOperationException>(() => store.ReturnSale(sale.ReceiptNumber, "R1", 2, false, "", "awa"));
         Assert.Throws<InvalidOperationException>(() => store.ReturnSale(sale.ReceiptNumber, "R1-M", 1, false, "", "awa"));
     }
 
     [Fact]
-    public void StoreCreditPaymentLowersItsBalanceAndRefusesUnknownCodesOrTooLittle()
+    public void StoreCreditPaymentLowersItsBalanceRefusesUnknownCodesOrTooLittleAndCancelGivesItBack()
     {
         using var folder = new TestFolder();
         var store = folder.Store;
@@ -57,12 +57,14 @@ public class CashOperationTests
         var first = store.RecordSale(SaleTests.Draft(new SalePayment("Espèces", 15000)));
         var credit = store.ReturnSale(first.ReceiptNumber, "R1", 2, true, "", "awa").Credit!;
 
-        store.RecordSale(SaleTests.Draft(new("Avoir", 6000, credit.Code), new("Espèces", 9000)));
-        Assert.Equal(4000m, store.LoadStoreCredit(credit.Code)!.Balance);
+        var paid = store.RecordSale(SaleTests.Draft(new("Avoir", 6000, credit.Code), new("Espèces", 9000)));
+        Assert.Equal(3677m, store.LoadStoreCredit(credit.Code)!.Balance);
 
         Assert.Throws<InvalidOperationException>(() => store.RecordSale(SaleTests.Draft(new SalePayment("Avoir", 15000, "AV-INCONNU"))));
         Assert.Throws<InvalidOperationException>(() => store.RecordSale(SaleTests.Draft(new SalePayment("Avoir", 15000, credit.Code))));
-        Assert.Equal(4000m, store.LoadStoreCredit(credit.Code)!.Balance);
+        Assert.Equal(3677m, store.LoadStoreCredit(credit.Code)!.Balance);
+        var cancellation = store.CancelTicket(paid.ReceiptNumber, "gérant");
+        Assert.Equal((9000m, 0m, 9677m), (cancellation.CashRefundAmount, cancellation.ExternalRefundAmount, store.LoadStoreCredit(credit.Code)!.Balance));
     }
 
     [Fact]
@@ -76,7 +78,7 @@ public class CashOperationTests
 
         var cancellation = store.CancelTicket(sale.ReceiptNumber, "gérant");
 
-        Assert.Equal((10000m, 5000m, 5000m, 2), (cancellation.TotalAmount, cancellation.CashRefundAmount, cancellation.ExternalRefundAmount, cancellation.RestockedItemsCount));
+        Assert.Equal((10161m, 5000m, 5161m, 2), (cancellation.TotalAmount, cancellation.CashRefundAmount, cancellation.ExternalRefundAmount, cancellation.RestockedItemsCount));
         Assert.True(store.LoadSale(sale.ReceiptNumber)!.IsCancelled);
         Assert.Equal((10, 4), (store.LoadProducts(false)[0].Stock, store.LoadVariants("R1")[0].Stock));
         Assert.Throws<InvalidOperationException>(() => store.CancelTicket(sale.ReceiptNumber, "gérant"));
@@ -84,16 +86,20 @@ public class CashOperationTests
     }
 
     [Fact]
-    public void TicketIsReopenedForEditWithItsCustomerAndDiscount()
+    public void TicketIsReopenedForEditWithItsCustomerDiscountAndLinesLessReturns()
     {
         using var folder = new TestFolder();
         var store = folder.Store;
         SaleTests.Stock(store);
         var sale = store.RecordSale(SaleTests.Draft(new SalePayment("Espèces", 15000)));
 
+        store.ReturnSale(sale.ReceiptNumber, "R1", 1, false, "", "awa");
+        store.ReturnSale(sale.ReceiptNumber, "R1-M", 1, false, "", "awa");
         var data = store.LoadSaleEditData(sale.ReceiptNumber);
 
         Assert.Equal((sale.ReceiptNumber, "0700", 500m, 3.23m, "fidèle"), (data.ReceiptNumber, data.CustomerPhone, data.DiscountAmount, data.DiscountPercent, data.DiscountReason));
+        var (item, quantity) = Assert.Single(store.LoadUnreturnedSaleItems(sale.ReceiptNumber));
+        Assert.Equal(("R1", "", 1), (item.Sku, item.VariantSku, quantity));
         store.CancelTicket(sale.ReceiptNumber, "awa");
         Assert.Throws<InvalidOperationException>(() => store.LoadSaleEditData(sale.ReceiptNumber));
     }

@@ -31,7 +31,7 @@ public class ReportTests
 
         var lines = File.ReadAllLines(path);
         Assert.Equal("Ticket;Date;Caissier;Paiement;Remise;Total;Annulé;Retours", lines[0]);
-        Assert.EndsWith(";awa;Espèces;500;15000;non;5000", Assert.Single(lines.Skip(1)));
+        Assert.EndsWith(";awa;Espèces;500;15000;non;4839", Assert.Single(lines.Skip(1)));
     }
 
     [Fact]
