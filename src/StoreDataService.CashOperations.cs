@@ -64,8 +64,8 @@ public sealed partial class StoreDataService
     /// <summary>
     /// Returns a quantity of one line of a receipt (found by SKU or variant SKU), no more than was
     /// sold less what was already returned: the stock is put back and the line's share of what was
-    /// paid, after the ticket's discount, refunded in cash or given as a store credit, which is
-    /// returned with it.
+    /// paid, after the ticket's discount and no more than what its earlier returns left of the
+    /// total, refunded in cash or given as a store credit, which is returned with it.
     /// </summary>
     public (SaleReturn Return, StoreCredit? Credit) ReturnSale(string receiptNumber, string sku, int quantity, bool asStoreCredit, string reason, string cashier)
     {
@@ -73,7 +73,8 @@ public sealed partial class StoreDataService
         if (sale.IsCancelled) throw new InvalidOperationException("Ce ticket est annulé.");
         var item = LoadSaleItems(receiptNumber).FirstOrDefault(i => string.Equals(i.VariantSku.Length > 0 ? i.VariantSku : i.Sku, sku.Trim(), StringComparison.OrdinalIgnoreCase))
             ?? throw new InvalidOperationException("Cet article n’est pas sur le ticket.");
-        var returned = LoadSalesReturns().Where(r => r.ReceiptNumber == sale.ReceiptNumber && r.Sku == item.Sku && r.VariantSku == item.VariantSku).Sum(r => r.Quantity);
+        var earlier = LoadSalesReturns().Where(r => r.ReceiptNumber == sale.ReceiptNumber).ToList();
+        var returned = earlier.Where(r => r.Sku == item.Sku && r.VariantSku == item.VariantSku).Sum(r => r.Quantity);
         if (quantity <= 0 || quantity > item.Quantity - returned)
             throw new InvalidOperationException($"Quantité invalide : {item.Quantity - returned} au plus peut être retournée.");
 
@@ -85,7 +86,7 @@ public sealed partial class StoreDataService
         {
             ReturnNumber = $"R{now:yyyyMMdd}-{(long)Command(transaction, "SELECT COALESCE(MAX(Id), 0) + 1 FROM SalesReturns;").ExecuteScalar()!:D6}",
             ReceiptNumber = sale.ReceiptNumber, Sku = item.Sku, VariantSku = item.VariantSku, Quantity = quantity,
-            Amount = sale.DiscountAmount == 0 ? item.UnitPrice * quantity : Math.Round(item.UnitPrice * quantity * sale.Total / (sale.Total + sale.DiscountAmount)),
+            Amount = Math.Min(sale.Total - earlier.Sum(r => r.Amount), sale.DiscountAmount == 0 ? item.UnitPrice * quantity : Math.Round(item.UnitPrice * quantity * sale.Total / (sale.Total + sale.DiscountAmount))),
             Type = asStoreCredit ? StoreCreditMethod : CashMethod, Reason = reason.Trim(),
             Cashier = cashier, OccurredAt = now
         };
@@ -124,8 +125,8 @@ public sealed partial class StoreDataService
 
     /// <summary>
     /// Cancels a whole ticket: every line not yet returned goes back to stock, and what was not yet
-    /// refunded is refunded, cash first up to what was paid in cash, then onto the store credits
-    /// it was paid with, the rest externally.
+    /// refunded is refunded, cash first up to what was paid in cash, the rest by the original means
+    /// of payment: store credits it was paid with get their part back on their balance.
     /// </summary>
     public TicketCancellation CancelTicket(string receiptNumber, string cashier)
     {
@@ -165,7 +166,7 @@ public sealed partial class StoreDataService
         return new TicketCancellation
         {
             ReceiptNumber = sale.ReceiptNumber, TotalAmount = refundable, CashRefundAmount = cash,
-            ExternalRefundAmount = refundable - cash - credited, RestockedItemsCount = restocked, CancelledAt = DateTime.Now
+            ExternalRefundAmount = refundable - cash, RestockedItemsCount = restocked, CancelledAt = DateTime.Now
         };
     }
 

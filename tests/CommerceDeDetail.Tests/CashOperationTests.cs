@@ -46,6 +46,7 @@ public class CashOperationTests
         Assert.Equal(10161m, store.CloseCashSession(10000).ExpectedAmount);
         Assert.Throws<InvalidOperationException>(() => store.ReturnSale(sale.ReceiptNumber, "R1", 2, false, "", "awa"));
         Assert.Throws<InvalidOperationException>(() => store.ReturnSale(sale.ReceiptNumber, "R1-M", 1, false, "", "awa"));
+        Assert.Equal(4838m, store.ReturnSale(sale.ReceiptNumber, "R1", 1, false, "", "awa").Return.Amount);
     }
 
     [Fact]
@@ -64,7 +65,7 @@ public class CashOperationTests
         Assert.Throws<InvalidOperationException>(() => store.RecordSale(SaleTests.Draft(new SalePayment("Avoir", 15000, credit.Code))));
         Assert.Equal(3677m, store.LoadStoreCredit(credit.Code)!.Balance);
         var cancellation = store.CancelTicket(paid.ReceiptNumber, "gérant");
-        Assert.Equal((9000m, 0m, 9677m), (cancellation.CashRefundAmount, cancellation.ExternalRefundAmount, store.LoadStoreCredit(credit.Code)!.Balance));
+        Assert.Equal((9000m, 6000m, 9677m), (cancellation.CashRefundAmount, cancellation.ExternalRefundAmount, store.LoadStoreCredit(credit.Code)!.Balance));
     }
 
     [Fact]
