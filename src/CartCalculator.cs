@@ -4,7 +4,7 @@ namespace CommerceDeDetail;
 
 /// <summary>
 /// Basket arithmetic for the checkout: a discount is either a fixed amount or a percentage, and the
-/// amount actually deducted is rounded to a whole number.
+/// amount actually deducted is rounded to a whole number, and never more than the subtotal.
 /// </summary>
 public static class CartCalculator
 {
@@ -14,17 +14,17 @@ public static class CartCalculator
     {
         if (amountOverride is decimal amount)
         {
-            // A fixed amount is kept between zero and the subtotal before rounding, so the total
+            // A fixed amount is rounded, then kept between zero and the subtotal, so the total
             // never goes negative; the percent is then derived, e.g. 25 off 200 gives 12.5.
-            var clamped = Math.Round(Math.Clamp(amount, 0m, subtotal), 0);
+            var clamped = Math.Clamp(Math.Round(amount, 0), 0m, subtotal);
             return (clamped, subtotal == 0 ? 0 : clamped * 100 / subtotal);
         }
 
         // Unparsable or missing text leaves parsed at zero, meaning no discount.
         decimal.TryParse(percentText?.Trim(), out var parsed);
         parsed = Math.Clamp(parsed, 0m, 100m);
-        // Rounds the amount only: 15% of 333 is 49.95, deducted as 50.
-        return (Math.Round(subtotal * parsed / 100m, 0), parsed);
+        // Rounds the amount only: 15% of 333 is 49.95, deducted as 50; 100% of 10.6 stays 10.6.
+        return (Math.Min(Math.Round(subtotal * parsed / 100m, 0), subtotal), parsed);
     }
 
     public static decimal Total(IEnumerable<CartItem> items, decimal? amountOverride, string? percentText)

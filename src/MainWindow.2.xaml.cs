@@ -465,7 +465,7 @@ public partial class MainWindow : Window
                 CashBackupStatusText)
         });
         CashOperationsExpander.Content = CashOperationsTabControl;
-        OperationsOverlay.Child = Stack(ActionButton(CloseOperations_Click), CashOperationsExpander);
+        OperationsOverlay.Child = new ScrollViewer { Content = Stack(ActionButton(CloseOperations_Click), CashOperationsExpander) };
 
         // Caisse: payment overlay
         CashMethodButton.Click += QuickPayment_Click;
@@ -546,16 +546,19 @@ public partial class MainWindow : Window
 
         // Clients
         CustomersGrid.SelectionChanged += CustomersGrid_SelectionChanged;
-        ClientsTab.Content = Stack(
-            CustomerFullNameBox,
-            CustomerPhoneBox,
-            CustomerLoyaltyPointsBox,
-            CustomerSegmentBox,
-            CustomerLastVisitPicker,
-            ActionButton(SaveCustomer_Click),
-            ActionButton(ClearCustomer_Click),
-            ActionButton(DeleteCustomer_Click),
-            CustomersGrid);
+        ClientsTab.Content = new ScrollViewer
+        {
+            Content = Stack(
+                CustomerFullNameBox,
+                CustomerPhoneBox,
+                CustomerLoyaltyPointsBox,
+                CustomerSegmentBox,
+                CustomerLastVisitPicker,
+                ActionButton(SaveCustomer_Click),
+                ActionButton(ClearCustomer_Click),
+                ActionButton(DeleteCustomer_Click),
+                CustomersGrid)
+        };
 
         // Achats
         SuppliersGrid.SelectionChanged += SuppliersGrid_SelectionChanged;

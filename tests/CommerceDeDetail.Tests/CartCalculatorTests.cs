@@ -14,6 +14,7 @@ public class CartCalculatorTests
     {
         Assert.Equal((333m, 100m), CartCalculator.ComputeDiscount(333, 500, null));
         Assert.Equal(0m, CartCalculator.ComputeDiscount(333, -4, null).Amount);
+        Assert.Equal(10.6m, CartCalculator.ComputeDiscount(10.6m, 10.6m, null).Amount);
         Assert.Equal(25m, CartCalculator.ComputeDiscount(200, 24.6m, "50").Amount);
         Assert.Equal(308m, CartCalculator.Total(Items, 25, null));
     }
@@ -23,6 +24,7 @@ public class CartCalculatorTests
     {
         Assert.Equal((50m, 15m), CartCalculator.ComputeDiscount(333, null, " 15 "));
         Assert.Equal((333m, 100m), CartCalculator.ComputeDiscount(333, null, "150"));
+        Assert.Equal(10.6m, CartCalculator.ComputeDiscount(10.6m, null, "100").Amount);
         Assert.Equal((0m, 0m), CartCalculator.ComputeDiscount(333, null, "-5"));
         Assert.Equal((0m, 0m), CartCalculator.ComputeDiscount(333, null, "dix"));
         Assert.Equal(283m, CartCalculator.Total(Items, null, "15"));
