@@ -21,7 +21,7 @@ public partial class App : Application
                     new Models.UserAccount
                     {
                         Username = "Vérification",
-                        Role = "Administrateur"
+                        Role = RolePermissions.Administrator
                     },
                     directory);
                 foreach (CaisseAppearance appearance in Enum.GetValues<CaisseAppearance>())
@@ -36,15 +36,15 @@ public partial class App : Application
                 }
                 window.Close();
 
-                var printerWindow = new SupplierPhotosWindow(
+                var supplierPhotosWindow = new SupplierPhotosWindow(
                     new StoreDataService(directory),
                     new BackupService(Path.Combine(directory, "Backups")),
                     () => { },
                     CaisseAppearance.DarkCounter);
-                printerWindow.Measure(new System.Windows.Size(760, 530));
-                printerWindow.Arrange(new System.Windows.Rect(0, 0, 760, 530));
-                printerWindow.UpdateLayout();
-                printerWindow.Close();
+                supplierPhotosWindow.Measure(new System.Windows.Size(760, 530));
+                supplierPhotosWindow.Arrange(new System.Windows.Rect(0, 0, 760, 530));
+                supplierPhotosWindow.UpdateLayout();
+                supplierPhotosWindow.Close();
 
                 File.WriteAllText(Path.Combine(directory, "startup-ok.txt"), "1.2.30");
                 Shutdown(0);

@@ -7,12 +7,12 @@ namespace CommerceDeDetail
 {
     public partial class LoginWindow : Window
     {
+        private readonly StoreDataService storeDataService;
+        private readonly LoginPreferencesService loginPreferencesService;
         /// <summary>
         /// Set on the first sign-in with a forced password change; while it is set, the next
         /// attempt saves the new password instead of showing the change panel again.
         /// </summary>
-        private readonly StoreDataService storeDataService;
-        private readonly LoginPreferencesService loginPreferencesService;
         private UserAccount accountAwaitingPasswordChange;
 
         public UserAccount AuthenticatedUser { get; private set; }

@@ -128,10 +128,9 @@ public class Supplier : INotifyPropertyChanged
 
     public override string ToString()
     {
-        string fullDisplayName = string.IsNullOrWhiteSpace(phone) 
-            ? name 
+        return string.IsNullOrWhiteSpace(phone)
+            ? name
             : $"{name} - {phone}";
-        return fullDisplayName;
     }
 }
 
